@@ -9,7 +9,7 @@ namespace OledSafe
     /// </summary>
     class Settings
     {
-        const string KeyPath = @"Software\Minovio Design\OLED Safe Screensaver";
+        internal const string KeyPath = @"Software\Minovio Design\OLED Safe Screensaver";
 
         public DisplayContent Content = DisplayContent.ClockAndDate;
         public bool Use24Hour;
@@ -131,4 +131,9 @@ namespace OledSafe
             catch (System.Exception) { return def; }
         }
     }
+
+    // Stored in the registry as 0-2, in this order.
+    enum DisplayContent { ClockAndDate, ClockOnly, DateOnly }
+    enum DateSize { Small, Medium, Large }
+    enum DriftSpeed { Slow, Medium, Fast }
 }
