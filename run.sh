@@ -12,7 +12,7 @@ trap 'kill $server' EXIT
 export OLEDSAFE_LICENSE_API=http://127.0.0.1:8787/v1/licenses/
 sleep 1
 if [ "$1" = test ]; then
-    xvfb-run -a dotnet test tests/OledSafe.Tests
+    LD_LIBRARY_PATH="$PWD/build" xvfb-run -a dotnet test tests/OledSafe.Tests
 else
     mono build/OledSafe.exe "$@"
 fi
