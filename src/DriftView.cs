@@ -102,19 +102,26 @@ namespace OledSafe
         {
             base.OnPaint(e);
             DateTime now = DateTime.Now;
-            if (IsBlank(now) || Height <= 0) return;
+            if (IsBlank(now) || Width <= 0 || Height <= 0) return;
             var g = e.Graphics;
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
 
-            float clockHeight = Height * Settings.SizePercent / 100f;
             bool showTime = Settings.Content != DisplayContent.DateOnly;
             bool showDate = Settings.Content != DisplayContent.ClockOnly;
+            string time = showTime ? TimeText(Settings, now) : "";
+            string date = showDate ? DateText(Settings, now) : "";
+            float clockHeight = Height * Settings.SizePercent / 100f;
+            float dateScale = DateScales[(int)Settings.DateSize];
+            using (var font = new Font(Settings.FontName, clockHeight, GraphicsUnit.Pixel))
+            {
+                // Text wider than the view is made smaller, so that all of it stays in view.
+                float widest = Math.Max(g.MeasureString(time, font).Width, g.MeasureString(date, font).Width * dateScale);
+                if (widest > Width) clockHeight *= Width / widest;
+            }
             using (var clockFont = new Font(Settings.FontName, clockHeight, GraphicsUnit.Pixel))
-            using (var dateFont = new Font(Settings.FontName, clockHeight * DateScales[(int)Settings.DateSize], GraphicsUnit.Pixel))
+            using (var dateFont = new Font(Settings.FontName, clockHeight * dateScale, GraphicsUnit.Pixel))
             using (var brush = new SolidBrush(TextColour(now)))
             {
-                string time = showTime ? TimeText(Settings, now) : "";
-                string date = showDate ? DateText(Settings, now) : "";
                 SizeF timeSize = showTime ? g.MeasureString(time, clockFont) : SizeF.Empty;
                 SizeF dateSize = showDate ? g.MeasureString(date, dateFont) : SizeF.Empty;
                 block = new SizeF(Math.Max(timeSize.Width, dateSize.Width), timeSize.Height + dateSize.Height);
