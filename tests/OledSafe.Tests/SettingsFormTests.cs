@@ -10,27 +10,26 @@ namespace OledSafe.Tests
     {
         public SettingsFormTests() { Registry.CurrentUser.DeleteSubKeyTree(Settings.KeyPath, false); }
 
+        static SettingsForm Edited()
+        {
+            var form = new SettingsForm();
+            form.Show();
+            form.chk24Hour.Checked = true;
+            form.cboContent.SelectedIndex = 2;
+            form.cboBlank.SelectedIndex = 0;
+            form.numSize.Value = 42;
+            return form;
+        }
+
         [Fact]
         public void OkSavesTheChoicesAndCancelDropsThem()
         {
-            using (var form = new SettingsForm())
-            {
-                form.Show();
-                form.chk24Hour.Checked = true;
-                form.cboContent.SelectedIndex = 2;
-                form.cboBlank.SelectedIndex = 0;
-                form.numSize.Value = 42;
+            using (var form = Edited())
                 form.btnCancel.PerformClick();
-            }
             Assert.Null(Registry.CurrentUser.OpenSubKey(Settings.KeyPath));
 
-            using (var form = new SettingsForm())
+            using (var form = Edited())
             {
-                form.Show();
-                form.chk24Hour.Checked = true;
-                form.cboContent.SelectedIndex = 2;
-                form.cboBlank.SelectedIndex = 0;
-                form.numSize.Value = 42;
                 form.btnOk.PerformClick();
                 Assert.Equal(DialogResult.OK, form.DialogResult);
             }
