@@ -7,7 +7,7 @@
 typedef struct { int left, top, right, bottom; } RECT;
 
 static Display *display;
-static long window_long;
+static int window_long;
 
 static int ignore_error(Display *d, XErrorEvent *e) { (void)d; (void)e; return 0; }
 
@@ -42,11 +42,11 @@ int GetClientRect(unsigned long window, RECT *rect)
     return 1;
 }
 
-int GetWindowLong(unsigned long window, int index) { (void)window; (void)index; return (int)window_long; }
+int GetWindowLong(unsigned long window, int index) { (void)window; (void)index; return window_long; }
 
 int SetWindowLong(unsigned long window, int index, int value)
 {
-    int previous = (int)window_long;
+    int previous = window_long;
     (void)window; (void)index;
     window_long = value;
     return previous;
