@@ -67,7 +67,7 @@ namespace OledSafe
                     s.FontName = key.GetValue("FontName", s.FontName) as string ?? s.FontName;
                 }
             }
-            catch (System.Exception) { }
+            catch (Exception) { }
             return s;
         }
 
@@ -128,7 +128,7 @@ namespace OledSafe
                 // Alpha is forced to 255, so a name such as "Transparent" still gives opaque text.
                 return Color.FromArgb(255, c.R, c.G, c.B);
             }
-            catch (System.Exception) { return def; }
+            catch (Exception) { return def; }
         }
     }
 
